@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Plugin.InputKit.Shared.Controls;
 using ImageCircle.Forms.Plugin.Abstractions;
-using TelveTia.ViewModels;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Plugin.InputKit.Shared.Controls;
+using CheckBox = Plugin.InputKit.Shared.Controls.CheckBox;
 using TelveTia.MenuItems;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
