@@ -29,7 +29,7 @@ namespace TelveTia.Views
 		    // The response wraps the line array in a "data" object; these replaces strip the
 		    // wrapper so it deserializes as a bare list. A payload shaped any other way will not
 		    // parse as a list.
-		    t = t.Replace("{\"data\":", "").Replace("}]}", "}]");
+		    t = t.Replace("{\"data\":", "").Replace("}]}", "}]").Replace("[]}", "[]");
 		    var products = JsonConvert.DeserializeObject<List<CartLine>>(t);
 		    itemList = new ObservableCollection<CartItem>();
 		    total = 0;

@@ -25,7 +25,7 @@ namespace TelveTia.Views
             Button button = this.Content.FindByName<Button>("Submit");
             // Disabled while the request is pending so repeated taps send no duplicate sign-ins.
             button.IsEnabled = false;
-            string content = await Web.MakePostRequest(Settings.Url + "Account/SubmitLogin", "email="+Email.Text+"&password="+Password.Text);
+            string content = await Web.MakePostRequest(Settings.Url + "Account/SubmitLogin", "email=" + Uri.EscapeDataString(Email.Text ?? "") + "&password=" + Uri.EscapeDataString(Password.Text ?? ""));
 
             // Any reply without this exact server message is parsed as the user JSON.
             if (!content.Contains("Email or Password are incorrect."))

@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Microsoft.AspNetCore.Builder;
+using Platform;
+using Xamarin.Forms;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TelveTia.Tests
+{
+    /// <summary>
+    /// The app on the stand-in phone with a clean app storage, as the start program loads it,
+    /// against a fresh stubs/Server of its own (or an address where no server listens). The
+    /// servers run on until the tests end, so that no page still loading loses its server.
+    /// </summary>
+    public sealed class Session
+    {
+        readonly WebApplication server;
+
+        public List<string> Alerts { get; } = new List<string>();
+        /// <summary>Answers each alert by its title: true taps accept.</summary>
+        public Func<string, bool> Answer { get; set; } = title => true;
+        public App App { get; private set; }
+
+        public Session(bool withServer = true)
+        {
+            if (withServer)
+                server = Server.Program.Start("http://127.0.0.1:0");
+            Settings.Url = (server?.Urls.First() ?? NoServer()) + "/";
+            Phone.Init();
+            Phone.SavedProperties.Clear();
+            Phone.Opened.Clear();
+            Phone.AnswerAlert = alert =>
+            {
+                Alerts.Add(alert.Title + ": " + alert.Message);
+                return Answer(alert.Title);
+            };
+            Restart();
+        }
+
+        static string NoServer()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            listener.Stop();
+            return "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+        }
+
+        public void Restart()
+        {
+            App = new App();
+            Phone.Load(App);
+        }
+
+        public MasterDetailPage Main => (MasterDetailPage)App.MainPage;
+        public Page Page => ((NavigationPage)Main.Detail).CurrentPage;
+        public List<string> Menu => Phone.Rows(Main.FindByName<ListView>("NavigationDrawerList")).Select(row => Phone.Texts(row)[0]).ToList();
+
+        /// <summary>Waits for what the app loads in the background.</summary>
+        public static void Until(Func<bool> condition)
+        {
+            for (var clock = Stopwatch.StartNew(); !condition(); Thread.Sleep(20))
+                if (clock.Elapsed.TotalSeconds > 10)
+                    throw new TimeoutException();
+        }
+
+        public T Wait<T>() where T : Page
+        {
+            Until(() => Page is T);
+            return (T)Page;
+        }
+
+        public static T View<T>(Element page, string name) where T : Element => page.FindByName<T>(name);
+
+        /// <summary>The rows of a list once it has loaded.</summary>
+        public static List<Cell> Rows(Element page, string list, int atLeast = 1)
+        {
+            var view = View<ListView>(page, list);
+            Until(() => Phone.Rows(view).Count >= atLeast);
+            return Phone.Rows(view);
+        }
+
+        public static void Tap(Button button) => ((IButtonController)button).SendClicked();
+
+        public static void Tap(View view) => ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view);
+
+        public static void Select(Element page, string list, Func<Cell, bool> row) =>
+            View<ListView>(page, list).SelectedItem = Rows(page, list).First(row).BindingContext;
+
+        public void Choose(string menuItem)
+        {
+            Until(() => Menu.Contains(menuItem));
+            Select(Main, "NavigationDrawerList", row => Phone.Texts(row)[0] == menuItem);
+        }
+
+        public void LogIn(string email, string password)
+        {
+            var login = Wait<Views.Login>();
+            View<Entry>(login, "Email").Text = email;
+            View<Entry>(login, "Password").Text = password;
+            Tap(View<Button>(login, "Submit"));
+        }
+    }
+}
