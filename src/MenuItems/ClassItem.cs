@@ -36,5 +36,10 @@ namespace TelveTia.MenuItems
         public int? StudentStatus { get; set; }
         public int TeacherUserId { get; set; }
         public int LocationId { get; set; }
+
+        /// <summary>
+        /// A week of its own with the same values, for a class's first session.
+        /// </summary>
+        public ClassItem Copy() => (ClassItem)MemberwiseClone();
     }
 }

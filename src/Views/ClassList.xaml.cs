@@ -227,7 +227,7 @@ namespace TelveTia.Views
                             // The class's own first session is the first entry in Weeks. Weeks
                             // must be set before the next record is processed, because the loop
                             // above reads scl.Weeks.
-                            s.Weeks = new List<ClassItem> { s };
+                            s.Weeks = new List<ClassItem> { s.Copy() };
                         }
                     }
                 }

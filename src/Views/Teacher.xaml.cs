@@ -184,9 +184,9 @@ namespace TelveTia.Views
                                 };
 
                                 ClassesList.Add(addedItem);
-                                // The entry is its own first week. It is also the object that
-                                // later merges compare and widen, so Date and EndDate start equal.
-                                addedItem.Weeks = new List<ClassItem>() { addedItem };
+                                // The entry's first week is a copy of it, so the merges that widen
+                                // the entry's dates leave that week's own date and status alone.
+                                addedItem.Weeks = new List<ClassItem>() { addedItem.Copy() };
                             }
                         }
                     }
