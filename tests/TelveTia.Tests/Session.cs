@@ -35,6 +35,7 @@ namespace TelveTia.Tests
             Phone.Init();
             Phone.SavedProperties.Clear();
             Phone.Opened.Clear();
+            Stripe.StripeTokenService.ApproveCards = false;
             Phone.AnswerAlert = alert =>
             {
                 Alerts.Add(alert.Title + ": " + alert.Message);
@@ -85,6 +86,8 @@ namespace TelveTia.Tests
             return Phone.Rows(view);
         }
 
+        public static T Find<T>(Cell row) where T : Element => ((ViewCell)row).View.Descendants().OfType<T>().First();
+
         public static void Tap(Button button) => ((IButtonController)button).SendClicked();
 
         public static void Tap(View view) => ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view);
@@ -96,6 +99,41 @@ namespace TelveTia.Tests
         {
             Until(() => Menu.Contains(menuItem));
             Select(Main, "NavigationDrawerList", row => Phone.Texts(row)[0] == menuItem);
+        }
+
+        /// <summary>Puts the product in the cart from the store and opens the cart.</summary>
+        public Views.Cart AddToCart(string category, string product)
+        {
+            Choose("Store");
+            var store = Wait<Views.Store>();
+            Select(store, "ProductCategories", row => Phone.Texts(row)[0] == category);
+            var products = Wait<Views.ProductList>();
+            Tap(Find<Button>(Rows(products, "Product").First(row => Phone.Texts(row)[0] == product)));
+            var cart = Wait<Views.Cart>();
+            Until(() => View<Label>(cart, "GrandTotal").Text != null);
+            return cart;
+        }
+
+        /// <summary>Checks the cart out, paying by a card that the test's own call approves.</summary>
+        public void Buy(string category, string product)
+        {
+            Tap(View<Button>(AddToCart(category, product), "Checkout"));
+            var checkout = Wait<Views.Checkout>();
+            View<Entry>(checkout, "CardNumber").Text = "4242424242424242";
+            View<Entry>(checkout, "Expiration").Text = "0727";
+            View<Entry>(checkout, "Cvc").Text = "123";
+            Stripe.StripeTokenService.ApproveCards = true;
+            Tap(View<Button>(checkout, "PayButton"));
+            Wait<Views.ClassList>();
+        }
+
+        /// <summary>A session where the student Sam has logged in.</summary>
+        public static Session Student()
+        {
+            var session = new Session();
+            session.LogIn("sam@example.com", "salsa123");
+            session.Wait<Views.ClassList>();
+            return session;
         }
 
         public void LogIn(string email, string password)
