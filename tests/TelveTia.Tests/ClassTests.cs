@@ -20,6 +20,15 @@ namespace TelveTia.Tests
         static Cell Week(Page detail, string date) =>
             Session.Rows(detail, "ClassWeeks").First(row => Phone.Texts(row)[0].EndsWith(": " + date));
 
+        /// <summary>Opens the class at Downtown Studio and ticks its week on that day.</summary>
+        static Page TickAtDowntown(Session session, string level, int fromToday)
+        {
+            session.Choose("Downtown Studio");
+            var detail = Open(session, level);
+            Tick(detail, Day(fromToday));
+            return detail;
+        }
+
         static bool Ticked(Cell row) => Session.Find<CheckBox>(row).IsChecked;
 
         static void Tick(Page detail, string date) => Session.Tap(Session.Find<CheckBox>(Week(detail, date)));
@@ -109,9 +118,7 @@ namespace TelveTia.Tests
         public void WithoutCreditsOrAPassASignUpPointsToTheStore()
         {
             var session = Session.Student();
-            session.Choose("Downtown Studio");
-            var detail = Open(session, "Salsa Beginners");
-            Tick(detail, Day(0));
+            var detail = TickAtDowntown(session, "Salsa Beginners", 0);
             Assert.StartsWith("No credits available: Please go to our store", SignUp(session, detail));
         }
 
@@ -120,9 +127,7 @@ namespace TelveTia.Tests
         {
             var session = Session.Student();
             session.Buy("Class Credits", "Single Class Credit");
-            session.Choose("Downtown Studio");
-            var detail = Open(session, "Salsa Beginners");
-            Tick(detail, Day(0));
+            var detail = TickAtDowntown(session, "Salsa Beginners", 0);
             Tick(detail, Day(21));
             Assert.StartsWith("No credits available:", SignUp(session, detail));
 
@@ -149,9 +154,7 @@ namespace TelveTia.Tests
         public void AnExclusiveClassNeedsABackstagePass()
         {
             var session = Session.Student();
-            session.Choose("Downtown Studio");
-            var detail = Open(session, "Performance Team");
-            Tick(detail, Day(2));
+            var detail = TickAtDowntown(session, "Performance Team", 2);
             Assert.StartsWith("Error: This class is exclusive to Backstage Pass holders.", SignUp(session, detail));
         }
 
@@ -160,9 +163,7 @@ namespace TelveTia.Tests
         {
             var session = Session.Student();
             session.Buy("Backstage Pass", "Backstage Pass");
-            session.Choose("Downtown Studio");
-            var detail = Open(session, "Performance Team");
-            Tick(detail, Day(2));
+            var detail = TickAtDowntown(session, "Performance Team", 2);
             Assert.Equal($"Success!: You have successfully signed up for the Performance Team class: {Day(2)}.", SignUp(session, detail, 1));
             Assert.StartsWith("You have an unused Backstage Pass: If approved, your existing Backstage Pass", session.Alerts[^2]);
 
@@ -177,9 +178,7 @@ namespace TelveTia.Tests
         {
             var session = Session.Student();
             session.Buy("Backstage Pass", "Backstage Pass");
-            session.Choose("Downtown Studio");
-            var detail = Open(session, "Performance Team");
-            Tick(detail, Day(2));
+            var detail = TickAtDowntown(session, "Performance Team", 2);
             session.Answer = title => title != "You have an unused Backstage Pass";
             Assert.Equal("Success!: You are no longer attending 1 week(s) of Performance Team.", SignUp(session, detail, 1));
         }
