@@ -159,7 +159,7 @@ namespace TelveTia.Tests
         }
 
         [Fact]
-        public void AnApprovedUnusedPassSignsUpAndThenShowsOnHome()
+        public void AnApprovedUnusedPassSignsUpAndThenShowsOnHomeAndInTheRoster()
         {
             var session = Session.Student();
             session.Buy("Backstage Pass", "Backstage Pass");
@@ -171,6 +171,13 @@ namespace TelveTia.Tests
             Session.Until(() => Settings.UserDetail.expires != null);
             session.Choose("Home");
             Assert.Equal($"Your Backstage Pass is valid through the end of {DateTime.Today.AddMonths(1):MMMM yyyy}.", Session.View<Label>(session.Page, "UserSub").Text);
+
+            session.Choose("Log Out");
+            session.LogIn("lena@example.com", "teach456");
+            session.Wait<Views.Teacher>();
+            Session.Tap(Session.Find<Button>(Week(Open(session, "Performance Team"), Day(2))));
+            var roster = session.Wait<Views.Roster>();
+            Assert.Equal(new[] { "Sam Okafor", "Backstage Pass", $"Expires: {DateTime.Today.AddMonths(1):MM/yyyy}" }, Phone.Texts(Session.Rows(roster, "RosterList")[0]));
         }
 
         [Fact]
