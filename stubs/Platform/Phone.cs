@@ -89,7 +89,7 @@ namespace Platform
         }
 
         /// <summary>
-        /// The text of each visible label under the element, in order.
+        /// The text of each visible label under the element, level by level.
         /// </summary>
         public static List<string> Texts(Element element) =>
             element.Descendants().OfType<Label>().Where(label => label.IsVisible).Select(label => label.Text).ToList();

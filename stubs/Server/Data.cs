@@ -1,9 +1,10 @@
+// Part of stubs/Server, the stand-in for the app's web server: the records of data.json, named
+// as the file names them.
 using System;
 using System.Collections.Generic;
 
 namespace Server
 {
-    // The records of data.json, named as the file names them.
     public class User
     {
         public int id { get; set; }

@@ -1,3 +1,4 @@
+// Part of stubs/Server, the stand-in for the app's web server: its state and rules.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
