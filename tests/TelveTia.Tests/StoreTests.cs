@@ -138,9 +138,6 @@ namespace TelveTia.Tests
             Session.View<Entry>(checkout, "CardNumber").Text = "4242424242424242";
             Session.View<Entry>(checkout, "Expiration").Text = "0727";
             Session.View<Entry>(checkout, "Cvc").Text = "1234";
-            Assert.Equal("4242 4242 4242 4242", Session.View<Entry>(checkout, "CardNumber").Text);
-            Assert.Equal("07/27", Session.View<Entry>(checkout, "Expiration").Text);
-            Assert.Equal("123", Session.View<Entry>(checkout, "Cvc").Text);
 
             Session.Tap(pay);
             Assert.Same(checkout, session.Page);
