@@ -119,9 +119,7 @@ namespace TelveTia.Tests
         {
             Tap(View<Button>(AddToCart(category, product), "Checkout"));
             var checkout = Wait<Views.Checkout>();
-            View<Entry>(checkout, "CardNumber").Text = "4242424242424242";
-            View<Entry>(checkout, "Expiration").Text = "0727";
-            View<Entry>(checkout, "Cvc").Text = "123";
+            EnterCard(checkout);
             Stripe.StripeTokenService.ApproveCards = true;
             Tap(View<Button>(checkout, "PayButton"));
             Wait<Views.ClassList>();
@@ -134,6 +132,13 @@ namespace TelveTia.Tests
             session.LogIn("sam@example.com", "salsa123");
             session.Wait<Views.ClassList>();
             return session;
+        }
+
+        public static void EnterCard(Page checkout)
+        {
+            View<Entry>(checkout, "CardNumber").Text = "4242424242424242";
+            View<Entry>(checkout, "Expiration").Text = "0727";
+            View<Entry>(checkout, "Cvc").Text = "123";
         }
 
         public void LogIn(string email, string password)

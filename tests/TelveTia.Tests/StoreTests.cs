@@ -135,9 +135,7 @@ namespace TelveTia.Tests
             var checkout = session.Wait<Views.Checkout>();
             var pay = Session.View<Button>(checkout, "PayButton");
             Assert.Equal("Pay $90.00", pay.Text);
-            Session.View<Entry>(checkout, "CardNumber").Text = "4242424242424242";
-            Session.View<Entry>(checkout, "Expiration").Text = "0727";
-            Session.View<Entry>(checkout, "Cvc").Text = "1234";
+            Session.EnterCard(checkout);
 
             Session.Tap(pay);
             Assert.Same(checkout, session.Page);
