@@ -164,6 +164,10 @@ namespace TelveTia
 				var item = (MasterPageItem)e.SelectedItem;
 				var type = item.TargetType;
 
+				// Set before the page is created. Home, Store, Cart and Log Out pass -1 for both.
+				Settings.CurrentLocation = item.LocationId;
+				Settings.CurrentClass = item.ClassId;
+
 				if (type == typeof(Views.Logout))
 				{
 					// Resetting the id to -1 is what the rest of this page treats as logged out.
@@ -183,11 +187,6 @@ namespace TelveTia
 				}
 				else
 				{
-
-					// Set before the page is created. Store and Cart pass -1 for both.
-					Settings.CurrentLocation = item.LocationId;
-					Settings.CurrentClass = item.ClassId;
-
 					try
 					{
 						var navPage = new NavigationPage((Page)Activator.CreateInstance(type))

@@ -119,6 +119,9 @@ namespace TelveTia.Tests
             Assert.Equal("Riverside Hall", session.Wait<Views.ClassList>().Title);
             Assert.Equal(2, Settings.CurrentLocation);
             Assert.False(session.Main.IsPresented);
+            session.Choose("Home");
+            Assert.Equal("My Upcoming Classes", session.Wait<Views.ClassList>().Title);
+            Assert.Equal("Welcome Sam!", Session.View<Label>(session.Page, "UserName").Text);
             session.Choose("Store");
             session.Wait<Views.Store>();
             session.Choose("View Cart");
