@@ -20,6 +20,7 @@ namespace Server
         readonly List<Week> weeks = new List<Week>();
         readonly Dictionary<string, Cart> carts = new Dictionary<string, Cart>();
         readonly List<object> orders = new List<object>();
+        readonly List<Prompt> prompts = new List<Prompt>();
 
         /// <summary>One meeting of a class, with its own id.</summary>
         class Week
@@ -28,6 +29,18 @@ namespace Server
             public Class Class;
             public int Number;
             public DateTime Date;
+        }
+
+        /// <summary>
+        /// A pass prompt waiting for its answer: its ids, the weeks it booked and the pass's end
+        /// before it.
+        /// </summary>
+        class Prompt
+        {
+            public int UserId;
+            public string Ids;
+            public List<Week> Booked;
+            public DateTime? PassExpires;
         }
 
         class Cart
@@ -143,6 +156,7 @@ namespace Server
 
         public string ClassText(string attendingIds)
         {
+            prompts.RemoveAll(p => p.Ids == attendingIds);
             var list = WeeksOf(attendingIds);
             return list.Count == 0 ? "" : SignedUp(list);
         }
@@ -151,7 +165,9 @@ namespace Server
         /// Signs the user up for the attending weeks not yet booked, paid in this order: an active
         /// pass, credits (not for an exclusive level), then an unused pass started today; where
         /// these fall short nothing changes. Booked notAttending weeks are cancelled (status 3),
-        /// and a credit spent on one comes back.
+        /// and a credit spent on one comes back. A started pass waits for the user's answer: their
+        /// next SignUp that sends the prompt's ids back as notAttending declines it, cancelling only
+        /// the weeks it booked and leaving the pass unused again; any other ends the wait.
         /// </summary>
         public string SignUp(string attendingIds, string notAttendingIds, string userId)
         {
@@ -160,6 +176,14 @@ namespace Server
             var fresh = WeeksOf(attendingIds).Where(w => !IsOn(id, w)).ToList();
             var leaving = WeeksOf(notAttendingIds).Where(w => IsOn(id, w)).ToList();
             var answer = new List<string>();
+            var prompt = prompts.Find(p => p.UserId == id);
+            prompts.Remove(prompt);
+            if (prompt != null && string.IsNullOrEmpty(attendingIds) && notAttendingIds == prompt.Ids)
+            {
+                leaving = prompt.Booked.Where(w => IsOn(id, w)).ToList();
+                user.unused_passes++;
+                user.pass_expires = prompt.PassExpires;
+            }
 
             if (fresh.Count > 0)
             {
@@ -181,10 +205,12 @@ namespace Server
                     return level.exclusive == 1 ? "Exclusive error" : "Subscription error";
                 else
                 {
+                    var before = user.pass_expires;
                     user.unused_passes--;
                     user.pass_expires = today.AddMonths(1);
                     var covered = unpaid.Where(w => w.Date <= user.pass_expires).ToList();
                     paid.AddRange(covered.Select(w => (w, Pass)));
+                    prompts.Add(new Prompt { UserId = id, Ids = attendingIds, Booked = paid.Select(p => p.week).ToList(), PassExpires = before });
                     answer.Add($"If approved, your existing Backstage Pass starts today and runs until {Day(user.pass_expires.Value)}, signing you up for the {level.name} class: {Dates(covered)}.");
                 }
 

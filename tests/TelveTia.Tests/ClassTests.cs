@@ -181,13 +181,18 @@ namespace TelveTia.Tests
         }
 
         [Fact]
-        public void ADeclinedUnusedPassDropsTheWeeksAgain()
+        public void ADeclinedUnusedPassDropsOnlyTheWeekItBookedAndAsksAgain()
         {
             var session = Session.Student();
             session.Buy("Backstage Pass", "Backstage Pass");
-            var detail = TickAtDowntown(session, "Performance Team", 2);
+            var detail = TickAtDowntown(session, "Salsa Beginners", 0);
             session.Answer = title => title != "You have an unused Backstage Pass";
-            Assert.Equal("Success!: You are no longer attending 1 week(s) of Performance Team.", SignUp(session, detail, 1));
+            Assert.Equal("Success!: You are no longer attending 1 week(s) of Salsa Beginners.", SignUp(session, detail, 1));
+
+            session.Choose("Home");
+            detail = TickAtDowntown(session, "Salsa Beginners", 0);
+            Assert.True(Ticked(Week(detail, Day(7))));
+            Assert.StartsWith("You have an unused Backstage Pass: If approved", SignUp(session, detail));
         }
 
         [Fact]
