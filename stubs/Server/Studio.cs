@@ -173,14 +173,14 @@ namespace Server
         {
             var user = UserOf(userId);
             var id = user?.id ?? -1;
-            var fresh = WeeksOf(attendingIds).Where(w => !IsOn(id, w)).ToList();
-            var leaving = WeeksOf(notAttendingIds).Where(w => IsOn(id, w)).ToList();
-            var answer = new List<string>();
             var prompt = prompts.Find(p => p.UserId == id);
             prompts.Remove(prompt);
-            if (prompt != null && string.IsNullOrEmpty(attendingIds) && notAttendingIds == prompt.Ids)
+            var declined = prompt != null && string.IsNullOrEmpty(attendingIds) && notAttendingIds == prompt.Ids;
+            var fresh = WeeksOf(attendingIds).Where(w => !IsOn(id, w)).ToList();
+            var leaving = (declined ? prompt.Booked : WeeksOf(notAttendingIds)).Where(w => IsOn(id, w)).ToList();
+            var answer = new List<string>();
+            if (declined)
             {
-                leaving = prompt.Booked.Where(w => IsOn(id, w)).ToList();
                 user.unused_passes++;
                 user.pass_expires = prompt.PassExpires;
             }
