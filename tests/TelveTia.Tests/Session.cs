@@ -92,14 +92,18 @@ namespace TelveTia.Tests
 
         public static void Tap(View view) => ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view);
 
-        public static void Select(Element page, string list, Func<Cell, bool> row) =>
-            View<ListView>(page, list).SelectedItem = Rows(page, list).First(row).BindingContext;
-
-        public void Choose(string menuItem)
+        /// <summary>The first row of a list that matches, once the list shows it.</summary>
+        public static Cell Row(Element page, string list, Func<Cell, bool> match)
         {
-            Until(() => Menu.Contains(menuItem));
-            Select(Main, "NavigationDrawerList", row => Phone.Texts(row)[0] == menuItem);
+            Cell row = null;
+            Until(() => (row = Phone.Rows(View<ListView>(page, list)).FirstOrDefault(match)) != null);
+            return row;
         }
+
+        public static void Select(Element page, string list, Func<Cell, bool> row) =>
+            View<ListView>(page, list).SelectedItem = Row(page, list, row).BindingContext;
+
+        public void Choose(string menuItem) => Select(Main, "NavigationDrawerList", row => Phone.Texts(row)[0] == menuItem);
 
         /// <summary>Puts the product in the cart from the store and opens the cart.</summary>
         public Views.Cart AddToCart(string category, string product)
@@ -108,7 +112,7 @@ namespace TelveTia.Tests
             var store = Wait<Views.Store>();
             Select(store, "ProductCategories", row => Phone.Texts(row)[0] == category);
             var products = Wait<Views.ProductList>();
-            Tap(Find<Button>(Rows(products, "Product").First(row => Phone.Texts(row)[0] == product)));
+            Tap(Find<Button>(Row(products, "Product", row => Phone.Texts(row)[0] == product)));
             var cart = Wait<Views.Cart>();
             Until(() => View<Label>(cart, "GrandTotal").Text != null);
             return cart;

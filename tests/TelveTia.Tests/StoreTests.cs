@@ -77,16 +77,15 @@ namespace TelveTia.Tests
             quantity.Focus();
             quantity.Text = "3";
             quantity.Unfocus();
-            Session.Until(() => Text(cart, "GrandTotal") == "$75.00");
-            Assert.Equal(new[] { "Single Class Credit", "$75.00" }, Phone.Texts(Session.Rows(cart, "CartItems")[0]));
+            Session.Until(() => Phone.Texts(Session.Rows(cart, "CartItems")[0]).SequenceEqual(new[] { "Single Class Credit", "$75.00" }));
+            Assert.Equal("$75.00", Text(cart, "GrandTotal"));
 
             quantity = Session.Find<Entry>(Session.Rows(cart, "CartItems")[0]);
             quantity.Focus();
             quantity.Text = "0";
             quantity.Unfocus();
-            Session.Until(() => Text(cart, "GrandTotal") == "$0.00");
-            Assert.Empty(Phone.Rows(Session.View<ListView>(cart, "CartItems")));
-            Assert.Equal("$0.00", Text(cart, "SubTotal"));
+            Session.Until(() => Phone.Rows(Session.View<ListView>(cart, "CartItems")).Count == 0);
+            Assert.Equal(new[] { "$0.00", "$0.00" }, new[] { Text(cart, "SubTotal"), Text(cart, "GrandTotal") });
         }
 
         [Fact]
@@ -99,14 +98,14 @@ namespace TelveTia.Tests
             Assert.StartsWith("Error: You have entered an invalid promo code.", session.Alerts[1]);
 
             Apply(cart, "WELCOME10");
-            Session.Until(() => Session.View<Label>(cart, "AppliedPromo").IsVisible);
-            Assert.Equal(new[] { "Applied Promo: WELCOME10", "$10.00", "$80.00" }, new[] { Text(cart, "AppliedPromo"), Text(cart, "Discount"), Text(cart, "GrandTotal") });
+            Session.Until(() => Text(cart, "GrandTotal") == "$80.00");
+            Assert.Equal(new[] { "Applied Promo: WELCOME10", "$10.00" }, new[] { Text(cart, "AppliedPromo"), Text(cart, "Discount") });
+            Assert.True(Session.View<Label>(cart, "AppliedPromo").IsVisible);
             Assert.False(Session.View<Button>(cart, "ApplyPromo").IsVisible);
 
             Session.Tap(Session.View<Button>(cart, "RemovePromo"));
-            Session.Until(() => Text(cart, "GrandTotal") == "$90.00");
-            Assert.Equal("$0.00", Text(cart, "Discount"));
-            Assert.True(Session.View<Button>(cart, "ApplyPromo").IsVisible);
+            Session.Until(() => Session.View<Button>(cart, "ApplyPromo").IsVisible);
+            Assert.Equal(new[] { "$0.00", "$90.00" }, new[] { Text(cart, "Discount"), Text(cart, "GrandTotal") });
         }
 
         [Fact]
