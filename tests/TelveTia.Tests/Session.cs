@@ -56,18 +56,34 @@ namespace TelveTia.Tests
         {
             App = new App();
             Phone.Load(App);
+            // The menu loads in the background: the test goes on once it has added Log Out, its last item.
+            if (server != null)
+                Until(() => ((IList<MenuItems.MasterPageItem>)View<ListView>(Main, "NavigationDrawerList").ItemsSource).LastOrDefault()?.Title == "Log Out");
         }
 
         public MasterDetailPage Main => (MasterDetailPage)App.MainPage;
         public Page Page => ((NavigationPage)Main.Detail).CurrentPage;
         public List<string> Menu => Phone.Rows(Main.FindByName<ListView>("NavigationDrawerList")).Select(row => Phone.Texts(row)[0]).ToList();
 
-        /// <summary>Waits for what the app loads in the background.</summary>
+        /// <summary>
+        /// Waits for what the app loads in the background. It fills the page on another thread
+        /// while the test reads it, so a read that fails meanwhile is tried again.
+        /// </summary>
         public static void Until(Func<bool> condition)
         {
-            for (var clock = Stopwatch.StartNew(); !condition(); Thread.Sleep(20))
+            for (var clock = Stopwatch.StartNew(); ; Thread.Sleep(20))
+            {
+                try
+                {
+                    if (condition())
+                        return;
+                }
+                catch (Exception) when (clock.Elapsed.TotalSeconds < 10)
+                {
+                }
                 if (clock.Elapsed.TotalSeconds > 10)
                     throw new TimeoutException();
+            }
         }
 
         public T Wait<T>() where T : Page
