@@ -147,7 +147,7 @@ namespace TelveTia.Views
                                         StudentStatus = c.student_status_id,
                                         TeacherUserId = c.teacher_user_id,
                                         LocationId = c.location_id,
-                                        Time = string.Format("{0:h:mm tt}", DateTime.Today.AddHours(c.time.Hours)) + " - " + string.Format("{0:h:mm tt}", DateTime.Today.AddHours((c.time + TimeSpan.FromHours(1)).Hours))
+                                        Time = string.Format("{0:h:mm tt}", DateTime.Today.Add(c.time)) + " - " + string.Format("{0:h:mm tt}", DateTime.Today.Add(c.time).AddMinutes(c.duration))
                                     };
 
                                     classItem.Weeks.Add(insertItem);
@@ -180,7 +180,7 @@ namespace TelveTia.Views
                                     StudentStatus = c.student_status_id,
                                     TeacherUserId = c.teacher_user_id,
                                     LocationId = c.location_id,
-                                    Time = string.Format("{0:h:mm tt}", DateTime.Today.AddHours(c.time.Hours)) + " - " + string.Format("{0:h:mm tt}", DateTime.Today.AddHours((c.time + TimeSpan.FromHours(1)).Hours))
+                                    Time = string.Format("{0:h:mm tt}", DateTime.Today.Add(c.time)) + " - " + string.Format("{0:h:mm tt}", DateTime.Today.Add(c.time).AddMinutes(c.duration))
                                 };
 
                                 ClassesList.Add(addedItem);

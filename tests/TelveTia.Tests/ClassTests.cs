@@ -155,6 +155,7 @@ namespace TelveTia.Tests
         {
             var session = Session.Student();
             var detail = TickAtDowntown(session, "Performance Team", 2);
+            Assert.Equal("7:30 PM - 9:00 PM", Session.View<Label>(detail, "ClassTime").Text);
             Assert.StartsWith("Error: This class is exclusive to Backstage Pass holders.", SignUp(session, detail));
         }
 
@@ -177,6 +178,7 @@ namespace TelveTia.Tests
             session.Wait<Views.Teacher>();
             Session.Tap(Session.Find<Button>(Week(Open(session, "Performance Team"), Day(2))));
             var roster = session.Wait<Views.Roster>();
+            Assert.Equal("7:30 PM - 9:00 PM", Session.View<Label>(roster, "ClassTime").Text);
             Assert.Equal(new[] { "Sam Okafor", "Backstage Pass", $"Expires: {DateTime.Today.AddMonths(1):MM/yyyy}" }, Phone.Texts(Session.Rows(roster, "RosterList")[0]));
         }
 
