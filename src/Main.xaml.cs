@@ -53,7 +53,7 @@ namespace TelveTia
 					await GetUserDetail(userId);
 				});
 				// Kiosk pins are fetched only for admins and teachers.
-				if (Settings.Admin == 1 || Settings.UserDetail.teacher == 1)
+				if (Settings.Admin == 1 || Settings.UserDetail?.teacher == 1)
 				{
 					Task.Run(async () =>
 					{

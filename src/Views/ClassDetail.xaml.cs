@@ -37,7 +37,7 @@ namespace TelveTia.Views
 			ClassDescription.Text = classId.Description;
 
             // Admins get the teacher view too: kiosk PIN and roster buttons.
-            var isTeacher = Settings.UserDetail.teacher == 1 || Settings.Admin == 1;
+            var isTeacher = Settings.UserDetail?.teacher == 1 || Settings.Admin == 1;
            
 		    if (isTeacher)
 		    {

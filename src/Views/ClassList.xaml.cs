@@ -39,9 +39,9 @@ namespace TelveTia.Views
 
 				UserInfo.IsVisible = true;
 
-				UserName.Text = $"Welcome {Settings.UserDetail.first_name}!";
+				UserName.Text = $"Welcome {Settings.UserDetail?.first_name}!";
 
-				if (Settings.UserDetail.expires != null)
+				if (Settings.UserDetail?.expires != null)
 				{
 					DateTime ExpDate = DateTime.Parse(Settings.UserDetail.expires);
 
@@ -56,7 +56,7 @@ namespace TelveTia.Views
 					UserSub.IsVisible = false;
 
 				// credits_remaining is nullable, so both null and zero hide the credits line.
-				if (Settings.UserDetail.credits_remaining != null && Settings.UserDetail.credits_remaining > 0)
+				if (Settings.UserDetail?.credits_remaining != null && Settings.UserDetail.credits_remaining > 0)
 					UserCredits.Text = $"You have {Settings.UserDetail.credits_remaining} weeks of credit remaining.";
 				else
 					UserCredits.IsVisible = false;

@@ -143,6 +143,19 @@ namespace TelveTia.Tests
         }
 
         [Fact]
+        public void RestartWithAStudentsIdButNotTheirDetailsOpensTheirClasses()
+        {
+            var session = Session.Student();
+            lock (Platform.Phone.SavedProperties)
+                Platform.Phone.SavedProperties.Remove("UserDetailString");
+            session.Restart();
+            var classes = session.Wait<Views.ClassList>();
+            Assert.Equal("My Upcoming Classes", classes.Title);
+            Session.Select(classes, "LocationClasses", row => Platform.Phone.Texts(row)[0] == "Salsa Beginners @ Downtown Studio");
+            session.Wait<Views.ClassDetail>();
+        }
+
+        [Fact]
         public void LogOutShowsLoginNowAndAfterARestart()
         {
             var session = new Session();
