@@ -71,53 +71,60 @@ namespace TelveTia.Views
 		/// </summary>
 		private async void LoadClasses(int id)
 		{
-			List<ClassesByMonth> classesToday;
-
-			if (id == -1)
-				classesToday = JsonConvert.DeserializeObject<List<ClassesByMonth>>(await Web.GetString($"{Settings.Url}Class/GetClassHistory?month={DateTime.Now:yyyy-MM}&userId={Settings.UserId}"));
-			else
-				classesToday = JsonConvert.DeserializeObject<List<ClassesByMonth>>(await Web.GetString($"{Settings.Url}Class/GetClassesByMonth?month={DateTime.Now:yyyy-MM}"));
-
-			// Rebuilt here so that AddClassesToList, which reads and writes this field, starts
-			// empty.
-			ClassesList = new ObservableCollection<ClassItem>();
-
-			if (classesToday != null)
-				AddClassesToList(id, classesToday);
-
-			// History records are still filtered by location id in AddClassesToList, so only this
-			// venue's classes are merged.
-			if (id > -1)
+			try
 			{
-				classesToday = JsonConvert.DeserializeObject<List<ClassesByMonth>>(await Web.GetString($"{Settings.Url}Class/GetClassHistory?month={DateTime.Now:yyyy-MM}&userId={Settings.UserId}"));
+				List<ClassesByMonth> classesToday;
+
+				if (id == -1)
+					classesToday = JsonConvert.DeserializeObject<List<ClassesByMonth>>(await Web.GetString($"{Settings.Url}Class/GetClassHistory?month={DateTime.Now:yyyy-MM}&userId={Settings.UserId}"));
+				else
+					classesToday = JsonConvert.DeserializeObject<List<ClassesByMonth>>(await Web.GetString($"{Settings.Url}Class/GetClassesByMonth?month={DateTime.Now:yyyy-MM}"));
+
+				// Rebuilt here so that AddClassesToList, which reads and writes this field, starts
+				// empty.
+				ClassesList = new ObservableCollection<ClassItem>();
 
 				if (classesToday != null)
 					AddClassesToList(id, classesToday);
-			}
 
-			List<ClassesByMonth> classesNextMonth;
+				// History records are still filtered by location id in AddClassesToList, so only this
+				// venue's classes are merged.
+				if (id > -1)
+				{
+					classesToday = JsonConvert.DeserializeObject<List<ClassesByMonth>>(await Web.GetString($"{Settings.Url}Class/GetClassHistory?month={DateTime.Now:yyyy-MM}&userId={Settings.UserId}"));
 
-			// AddMonths(1) clamps the day, so Jan 31 becomes Feb 28 or 29 and still formats as
-			// next month's yyyy-MM.
-			if (id == -1)
-				classesNextMonth = JsonConvert.DeserializeObject<List<ClassesByMonth>>(await Web.GetString($"{Settings.Url}Class/GetClassHistory?month={DateTime.Now.AddMonths(1):yyyy-MM}&userId={Settings.UserId}"));
-			else
-				classesNextMonth = JsonConvert.DeserializeObject<List<ClassesByMonth>>(await Web.GetString($"{Settings.Url}Class/GetClassesByMonth?month={DateTime.Now.AddMonths(1):yyyy-MM}"));
+					if (classesToday != null)
+						AddClassesToList(id, classesToday);
+				}
 
-			if (classesNextMonth != null)
-				AddClassesToList(id, classesNextMonth);
+				List<ClassesByMonth> classesNextMonth;
 
-			if (id > -1)
-			{
-				classesNextMonth = JsonConvert.DeserializeObject<List<ClassesByMonth>>(await Web.GetString($"{Settings.Url}Class/GetClassHistory?month={DateTime.Now.AddMonths(1):yyyy-MM}&userId={Settings.UserId}"));
+				// AddMonths(1) clamps the day, so Jan 31 becomes Feb 28 or 29 and still formats as
+				// next month's yyyy-MM.
+				if (id == -1)
+					classesNextMonth = JsonConvert.DeserializeObject<List<ClassesByMonth>>(await Web.GetString($"{Settings.Url}Class/GetClassHistory?month={DateTime.Now.AddMonths(1):yyyy-MM}&userId={Settings.UserId}"));
+				else
+					classesNextMonth = JsonConvert.DeserializeObject<List<ClassesByMonth>>(await Web.GetString($"{Settings.Url}Class/GetClassesByMonth?month={DateTime.Now.AddMonths(1):yyyy-MM}"));
 
 				if (classesNextMonth != null)
 					AddClassesToList(id, classesNextMonth);
-			}
 
-			// ItemsSource is set once, after every month is merged. Rows are ordered by each
-			// class's earliest known session date.
-			LocationClasses.ItemsSource = ClassesList.OrderBy(c => c.Date);
+				if (id > -1)
+				{
+					classesNextMonth = JsonConvert.DeserializeObject<List<ClassesByMonth>>(await Web.GetString($"{Settings.Url}Class/GetClassHistory?month={DateTime.Now.AddMonths(1):yyyy-MM}&userId={Settings.UserId}"));
+
+					if (classesNextMonth != null)
+						AddClassesToList(id, classesNextMonth);
+				}
+
+				// ItemsSource is set once, after every month is merged. Rows are ordered by each
+				// class's earliest known session date.
+				LocationClasses.ItemsSource = ClassesList.OrderBy(c => c.Date);
+			}
+			catch (Exception e)
+			{
+				Console.WriteLine(e);
+			}
         }
 
         /// <summary>

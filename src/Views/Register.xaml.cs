@@ -35,19 +35,27 @@ namespace TelveTia.Views
             // An empty entry is sent as an empty value.
             string postString = "email=" + Uri.EscapeDataString(Email.Text ?? "") + "&password=" + Uri.EscapeDataString(Password.Text ?? "") + "&first_name=" + Uri.EscapeDataString(FirstName.Text ?? "") + "&last_name=" + Uri.EscapeDataString(LastName.Text ?? "");
             
-            var response = await Web.MakePostRequest(Settings.Url + "Account/SubmitRegister", postString);
-            if (response.Contains("Success"))
-            {               
-                int id;
-                // The id is whatever follows the first colon, trimmed: "Success: 42" gives 42.
-                // Without a colon, IndexOf returns -1, the whole response is parsed, and the parse
-                // fails.
-                if (int.TryParse(response.Substring(response.IndexOf(":") + 1).Trim(), out id))
-                {
-                    Settings.UserId = id;
-                    Settings.UserDetailString = await Web.GetUserDetail(id);
-                    ((MasterDetailPage)Application.Current.MainPage).Detail = new NavigationPage((Page)Activator.CreateInstance(typeof(Home)));
-                }                
+            try
+            {
+                var response = await Web.MakePostRequest(Settings.Url + "Account/SubmitRegister", postString);
+                if (response.Contains("Success"))
+                {               
+                    int id;
+                    // The id is whatever follows the first colon, trimmed: "Success: 42" gives 42.
+                    // Without a colon, IndexOf returns -1, the whole response is parsed, and the parse
+                    // fails.
+                    if (int.TryParse(response.Substring(response.IndexOf(":") + 1).Trim(), out id))
+                    {
+                        Settings.UserId = id;
+                        Settings.UserDetailString = await Web.GetUserDetail(id);
+                        ((MasterDetailPage)Application.Current.MainPage).Detail = new NavigationPage((Page)Activator.CreateInstance(typeof(Home)));
+                        return;
+                    }                
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex);
             }
 
             message.Text = "Failed to register. Please check your information and try again.";

@@ -23,34 +23,41 @@ namespace TelveTia.Views
 
         /// <summary>
         /// async void, because it is started from the constructor, which cannot await; exceptions
-        /// here are not returned to the caller.
+        /// here are not returned to the caller, so a failed request is caught and logged here.
         /// </summary>
         private async void LoadData()
         {
-            string content = await Web.GetProductCategories();
-
-            // The response is wrapped as {"data":[...]}; removing the prefix and the closing "}]}"
-            // leaves a bare JSON array that deserializes straight into a list.
-            string strippedContent = content.Replace("{\"data\":", "").Replace("}]}", "}]");
-
-            var everything = JsonConvert.DeserializeObject<List<ProductCategory>>(strippedContent);
-
-            // Only categories that are not obsolete, are sellable and hold at least one product
-            // are listed.
-            var validCats = everything.Where(p => p.obsolete == 0 && p.is_sellable == 1 && p.ProductCount>0);
-
-            productList = new ObservableCollection<ProductCategoryItem>();
-            foreach (var thisCategory in validCats)
+            try
             {
-                ProductCategoryItem p = new ProductCategoryItem()
-                {
-                    Id = thisCategory.id,
-                    Description = thisCategory.name
-                };
-                productList.Add(p);
-            }
+                string content = await Web.GetProductCategories();
 
-            ProductCategories.ItemsSource = productList;
+                // The response is wrapped as {"data":[...]}; removing the prefix and the closing "}]}"
+                // leaves a bare JSON array that deserializes straight into a list.
+                string strippedContent = content.Replace("{\"data\":", "").Replace("}]}", "}]");
+
+                var everything = JsonConvert.DeserializeObject<List<ProductCategory>>(strippedContent);
+
+                // Only categories that are not obsolete, are sellable and hold at least one product
+                // are listed.
+                var validCats = everything.Where(p => p.obsolete == 0 && p.is_sellable == 1 && p.ProductCount>0);
+
+                productList = new ObservableCollection<ProductCategoryItem>();
+                foreach (var thisCategory in validCats)
+                {
+                    ProductCategoryItem p = new ProductCategoryItem()
+                    {
+                        Id = thisCategory.id,
+                        Description = thisCategory.name
+                    };
+                    productList.Add(p);
+                }
+
+                ProductCategories.ItemsSource = productList;
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e);
+            }
         }
 
         private void OnMenuItemSelected(object sender, SelectedItemChangedEventArgs e)

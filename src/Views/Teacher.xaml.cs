@@ -29,49 +29,56 @@ namespace TelveTia.Views
 		/// </summary>
 		private async void LoadClasses()
 		{
-			var jsonResult = await Web.GetString(Settings.Url + "Class/GetClassesByMonth?month=" + string.Format("{0:yyyy-MM}", DateTime.Now));
-
-			var rawClassesByMonth = JsonConvert.DeserializeObject<List<ClassesByMonth>>(jsonResult);
-
-			// Each load starts from an empty list, so the same class is never merged twice across
-			// reloads. The four requests run in a fixed order: current-month classes and history,
-			// then next month's. This lets history rows merge into entries that the class lists
-			// already created.
-			ClassesList = new ObservableCollection<ClassItem>();
-			if (rawClassesByMonth != null)
+			try
 			{
-				AddClassesToList(rawClassesByMonth, false);
+				var jsonResult = await Web.GetString(Settings.Url + "Class/GetClassesByMonth?month=" + string.Format("{0:yyyy-MM}", DateTime.Now));
+
+				var rawClassesByMonth = JsonConvert.DeserializeObject<List<ClassesByMonth>>(jsonResult);
+
+				// Each load starts from an empty list, so the same class is never merged twice across
+				// reloads. The four requests run in a fixed order: current-month classes and history,
+				// then next month's. This lets history rows merge into entries that the class lists
+				// already created.
+				ClassesList = new ObservableCollection<ClassItem>();
+				if (rawClassesByMonth != null)
+				{
+					AddClassesToList(rawClassesByMonth, false);
+				}
+
+				jsonResult = await Web.GetString(Settings.Url + "Class/GetClassHistory?month=" + string.Format("{0:yyyy-MM}", DateTime.Now) + "&userId=" + Settings.UserId);
+
+				rawClassesByMonth = JsonConvert.DeserializeObject<List<ClassesByMonth>>(jsonResult);
+				if (rawClassesByMonth != null)
+				{
+					AddClassesToList(rawClassesByMonth, true);
+				}
+
+				jsonResult = await Web.GetString(Settings.Url + "Class/GetClassesByMonth?month=" + string.Format("{0:yyyy-MM}", DateTime.Now.AddMonths(1)));
+
+				rawClassesByMonth = JsonConvert.DeserializeObject<List<ClassesByMonth>>(jsonResult);
+
+				if (rawClassesByMonth != null)
+				{
+					AddClassesToList(rawClassesByMonth, false);
+				}
+
+				jsonResult = await Web.GetString(Settings.Url + "Class/GetClassHistory?month=" + string.Format("{0:yyyy-MM}", DateTime.Now.AddMonths(1)) + "&userId=" + Settings.UserId);
+
+				rawClassesByMonth = JsonConvert.DeserializeObject<List<ClassesByMonth>>(jsonResult);
+				if (rawClassesByMonth != null)
+				{
+					AddClassesToList(rawClassesByMonth, true);
+				}
+
+				// Sorting is done once, after every merge, because merging can move an entry's Date
+				// earlier. The bound source is a sorted sequence built from ClassesList, not the
+				// collection itself. Changes to ClassesList after this point do not notify the list.
+				LocationClasses.ItemsSource = ClassesList.OrderBy(c => c.Date);
 			}
-
-			jsonResult = await Web.GetString(Settings.Url + "Class/GetClassHistory?month=" + string.Format("{0:yyyy-MM}", DateTime.Now) + "&userId=" + Settings.UserId);
-
-			rawClassesByMonth = JsonConvert.DeserializeObject<List<ClassesByMonth>>(jsonResult);
-			if (rawClassesByMonth != null)
+			catch (Exception e)
 			{
-				AddClassesToList(rawClassesByMonth, true);
+				Console.WriteLine(e);
 			}
-
-			jsonResult = await Web.GetString(Settings.Url + "Class/GetClassesByMonth?month=" + string.Format("{0:yyyy-MM}", DateTime.Now.AddMonths(1)));
-
-			rawClassesByMonth = JsonConvert.DeserializeObject<List<ClassesByMonth>>(jsonResult);
-
-			if (rawClassesByMonth != null)
-			{
-				AddClassesToList(rawClassesByMonth, false);
-			}
-
-			jsonResult = await Web.GetString(Settings.Url + "Class/GetClassHistory?month=" + string.Format("{0:yyyy-MM}", DateTime.Now.AddMonths(1)) + "&userId=" + Settings.UserId);
-
-			rawClassesByMonth = JsonConvert.DeserializeObject<List<ClassesByMonth>>(jsonResult);
-			if (rawClassesByMonth != null)
-			{
-				AddClassesToList(rawClassesByMonth, true);
-			}
-
-			// Sorting is done once, after every merge, because merging can move an entry's Date
-			// earlier. The bound source is a sorted sequence built from ClassesList, not the
-			// collection itself. Changes to ClassesList after this point do not notify the list.
-			LocationClasses.ItemsSource = ClassesList.OrderBy(c => c.Date);
 		}
 
 		private void AddClassesToList(IEnumerable<ClassesByMonth> classes, bool isHistory)

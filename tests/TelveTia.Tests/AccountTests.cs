@@ -34,11 +34,12 @@ namespace TelveTia.Tests
         }
 
         [Theory]
-        [InlineData("sam@example.com", "salsa12")]
-        [InlineData(null, null)]
-        public void FailedLogInStaysOnLoginWithAMessage(string email, string password)
+        [InlineData("sam@example.com", "salsa12", true)]
+        [InlineData(null, null, true)]
+        [InlineData("sam@example.com", "salsa123", false)]
+        public void FailedLogInStaysOnLoginWithAMessage(string email, string password, bool withServer)
         {
-            var session = new Session();
+            var session = new Session(withServer);
             session.LogIn(email, password);
             var login = session.Page;
             Assert.StartsWith("Failed to log in.", Message(login));
@@ -86,11 +87,13 @@ namespace TelveTia.Tests
             Assert.StartsWith("Failed to log in.", Message(session.Page));
         }
 
-        [Fact]
-        public void SignUpWithAnEmailInUseFails()
+        [Theory]
+        [InlineData("sam@example.com", true)]
+        [InlineData("rosa@example.com", false)]
+        public void SignUpWithAnEmailInUseOrWithoutServerFails(string email, bool withServer)
         {
-            var session = new Session();
-            var register = SignUp(session, "sam@example.com", "secret1", "secret1");
+            var session = new Session(withServer);
+            var register = SignUp(session, email, "secret1", "secret1");
             Assert.StartsWith("Failed to register.", Message(register));
             Assert.Same(register, session.Page);
             Assert.Equal(-1, Settings.UserId);

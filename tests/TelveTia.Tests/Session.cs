@@ -61,6 +61,9 @@ namespace TelveTia.Tests
                 Until(() => ((IList<MenuItems.MasterPageItem>)View<ListView>(Main, "NavigationDrawerList").ItemsSource).LastOrDefault()?.Title == "Log Out");
         }
 
+        /// <summary>The phone loses its network, so the server answers no more, or gets it back.</summary>
+        public void Network(bool on) => Settings.Url = (on ? server.Urls.First() : NoServer()) + "/";
+
         public MasterDetailPage Main => (MasterDetailPage)App.MainPage;
         public Page Page => ((NavigationPage)Main.Detail).CurrentPage;
         public List<string> Menu => Phone.Rows(Main.FindByName<ListView>("NavigationDrawerList")).Select(row => Phone.Texts(row)[0]).ToList();

@@ -1,3 +1,5 @@
+using Platform;
+using Xamarin.Forms;
 using Xunit;
 
 namespace TelveTia.Tests
@@ -18,6 +20,26 @@ namespace TelveTia.Tests
             var session = new Session();
             Session.Until(() => session.Menu.Count == 6);
             Assert.Equal(new[] { "Home", "Store", "Downtown Studio", "Riverside Hall", "View Cart", "Log Out" }, session.Menu);
+        }
+
+        [Fact]
+        public void PagesOpenedWithoutNetworkStayEmptyAndTheAppGoesOn()
+        {
+            var session = new Session();
+            session.LogIn("tomas@example.com", "teach123");
+            session.Wait<Views.Teacher>();
+            session.Network(false);
+            session.Choose("Store");
+            var store = session.Wait<Views.Store>();
+            session.Choose("Downtown Studio");
+            session.Wait<Views.ClassList>();
+            session.Choose("Home");
+            session.Wait<Views.Teacher>();
+
+            session.Network(true);
+            session.Choose("Store");
+            Session.Rows(session.Wait<Views.Store>(), "ProductCategories", 3);
+            Assert.Empty(Phone.Rows(Session.View<ListView>(store, "ProductCategories")));
         }
     }
 }
