@@ -18,6 +18,7 @@ namespace TelveTia.Views
 	{
 	    private readonly ClassItem classItem;
 	    readonly ObservableCollection<DetailItem> items = new ObservableCollection<DetailItem>();
+	    const string SignUpFailed = "Something went wrong with your sign-up. Please try again later.";
 
 		public ClassDetail(ClassItem classId)
 		{
@@ -132,15 +133,27 @@ namespace TelveTia.Views
                     Settings.UserId);
 		    
             // The reply is matched on its text, so these prefixes and substrings must stay in step
-            // with the server's wording. Order matters: the pass prompt is checked before the
-            // generic success and error branches.
-            if (success.StartsWith("If approved, your existing"))
+            // with the server's wording. Order matters: a failed request (null) is checked first,
+            // and the pass prompt before the generic success and error branches.
+            if (success == null)
+            {
+                await DisplayAlert("Error", SignUpFailed, "Ok");
+            }
+            else if (success.StartsWith("If approved, your existing"))
             {
                 var useExisting = await DisplayAlert("You have an unused Backstage Pass", success, "Yes, I approve!", "No, cancel please!");
                 if (useExisting)
                 {
-                    var successText = await GetClassText(attending);
-                    await DisplayAlert("Success!", successText, "Ok");
+                    try
+                    {
+                        var successText = await GetClassText(attending);
+                        await DisplayAlert("Success!", successText, "Ok");
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine(ex);
+                        await DisplayAlert("Error", SignUpFailed, "Ok");
+                    }
                 }
                 else
                 {
@@ -150,7 +163,7 @@ namespace TelveTia.Views
                         string.Empty,
                         attending, 
                         Settings.UserId);
-                    await DisplayAlert("Success!", success, "Ok");
+                    await DisplayAlert(success == null ? "Error" : "Success!", success ?? SignUpFailed, "Ok");
                 }
             }
             else if(success == "Subscription error")

@@ -120,6 +120,8 @@ namespace TelveTia.Tests
             var session = Session.Student();
             var detail = TickAtDowntown(session, "Salsa Beginners", 0);
             Assert.StartsWith("No credits available: Please go to our store", SignUp(session, detail));
+            session.Network(false);
+            Assert.Equal("Error: Something went wrong with your sign-up. Please try again later.", SignUp(session, detail));
         }
 
         [Fact]
@@ -194,7 +196,23 @@ namespace TelveTia.Tests
             session.Choose("Home");
             detail = TickAtDowntown(session, "Salsa Beginners", 0);
             Assert.True(Ticked(Week(detail, Day(7))));
-            Assert.StartsWith("You have an unused Backstage Pass: If approved", SignUp(session, detail));
+            session.Answer = title => { session.Network(false); return false; };
+            Assert.Equal("Error: Something went wrong with your sign-up. Please try again later.", SignUp(session, detail, 1));
+            Assert.StartsWith("You have an unused Backstage Pass: If approved", session.Alerts[^2]);
+        }
+
+        [Fact]
+        public void APassApprovedWithoutNetworkSaysSoButTheWeekStaysBooked()
+        {
+            var session = Session.Student();
+            session.Buy("Backstage Pass", "Backstage Pass");
+            var detail = TickAtDowntown(session, "Performance Team", 2);
+            session.Answer = title => { session.Network(false); return true; };
+            Assert.Equal("Error: Something went wrong with your sign-up. Please try again later.", SignUp(session, detail, 1));
+
+            session.Network(true);
+            session.Choose("Home");
+            Assert.Contains("Performance Team @ Downtown Studio", Session.Rows(session.Wait<Views.ClassList>(), "LocationClasses", 2).Select(row => Phone.Texts(row)[0]));
         }
 
         [Fact]
