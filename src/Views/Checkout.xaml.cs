@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Stripe;
@@ -39,7 +40,7 @@ namespace TelveTia.Views
                 PayButton.IsEnabled = false;
                 // Free orders send an empty token and never call Stripe.
                 var cardToken = total > 0 ? CreateStripeToken() : "";
-                var data = "cartToken=" + Settings.Cart + "&token=" + cardToken + "&attending=-1&email=" + Settings.UserDetail.email + "&cardholderName=" + Settings.UserDetail.first_name + " " + Settings.UserDetail.last_name + "&total=" + total + "&comments=";
+                var data = "cartToken=" + Settings.Cart + "&token=" + cardToken + "&attending=-1&email=" + Uri.EscapeDataString(Settings.UserDetail.email) + "&cardholderName=" + Uri.EscapeDataString(Settings.UserDetail.first_name + " " + Settings.UserDetail.last_name) + "&total=" + total.ToString(CultureInfo.InvariantCulture) + "&comments=";
 
                 var response = await Web.MakePostRequest(Settings.Url + "Store/Pay", data);
 
@@ -64,6 +65,9 @@ namespace TelveTia.Views
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                // A cart that is still there was not paid for.
+                if (Settings.Cart != null)
+                    await DisplayAlert("Error", "Something went wrong with your order. Please try again later.", "Ok");
             }
 
             // Runs after success, error or exception, so the button is re-enabled in every case.

@@ -137,8 +137,9 @@ namespace TelveTia.Tests
             Session.EnterCard(checkout);
 
             Session.Tap(pay);
+            Session.Until(() => pay.IsEnabled);
+            Assert.Equal("Error: Something went wrong with your order. Please try again later.", session.Alerts.Last());
             Assert.Same(checkout, session.Page);
-            Assert.True(pay.IsEnabled);
             Assert.NotNull(Settings.Cart);
 
             Stripe.StripeTokenService.ApproveCards = true;
