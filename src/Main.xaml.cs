@@ -62,9 +62,9 @@ namespace TelveTia
 				}
 			}
 
-			// Location items are added after Home and Store, on the UI thread that the menu is bound on.
-			// Cart and Log Out are added only after the locations load, so if anything here throws,
-			// the menu keeps just Home and Store.
+			// Location items are added after Home and Store, on the UI thread that the menu is bound
+			// on. Cart and Log Out are added only after the locations load, so if anything here
+			// throws, the menu keeps just Home and Store.
 			Device.BeginInvokeOnMainThread(async () =>
 			{
 				try
