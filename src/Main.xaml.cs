@@ -138,15 +138,13 @@ namespace TelveTia
 		{
 			// Strips the {"data": wrapper so only the bare array is stored, e.g. {"data":[{...}]}
 			// becomes [{...}].
-			var locationtring = (await Web.GetString(Settings.Url + "Admin/LoadLocations")).Replace("{\"data\":", "").Replace("}]}", "}]");
-			Settings.LocationString = locationtring;
+			Settings.LocationString = (await Web.GetString(Settings.Url + "Admin/LoadLocations")).Replace("{\"data\":", "").Replace("}]}", "}]");
 			return "Ok";
 		}
 
         async Task GetUserDetail(int id)
         {
-			var userString = await Web.GetUserDetail(id);
-			Settings.UserDetailString = userString;
+			Settings.UserDetailString = await Web.GetUserDetail(id);
         }
 
         void OnMenuItemSelected(object sender, SelectedItemChangedEventArgs e)
@@ -212,7 +210,7 @@ namespace TelveTia
 		/// Appends without clearing MenuList, so each call adds the location, Cart and Log Out
 		/// items again.
 		/// </summary>
-		private async Task bx()
+		private async Task LoadMenuItems()
 		{
 			try
             {

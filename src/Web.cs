@@ -40,8 +40,7 @@ namespace TelveTia
             var httpResponse = await request.GetResponseAsync();
             using (var streamReader = new System.IO.StreamReader(httpResponse.GetResponseStream()))
             {
-                var result = streamReader.ReadToEnd();
-                return result;
+                return streamReader.ReadToEnd();
             }
         }
 
@@ -72,10 +71,9 @@ namespace TelveTia
 
         public static async Task<string> ApplyPromo(string promo)
         {
-            var url = Settings.Url;
             // promo is not URL-escaped, so a code containing an ampersand or equals sign would
             // split into extra query parameters.
-            return await GetString(url + "Store/ApplyPromo?promo=" + promo + "&cartToken=" + Settings.Cart);
+            return await GetString(Settings.Url + "Store/ApplyPromo?promo=" + promo + "&cartToken=" + Settings.Cart);
         }
 
         public static async Task<string> RemovePromo()
