@@ -20,7 +20,7 @@ namespace TelveTia.Views
 	    readonly ObservableCollection<DetailItem> items = new ObservableCollection<DetailItem>();
 	    const string SignUpFailed = "Something went wrong with your sign-up. Please try again later.";
 
-		public ClassDetail(ClassItem classId)
+		public ClassDetail(ClassItem classItem)
 		{
 			InitializeComponent();
 			// Clearing the selection means tapping a row does nothing by itself. Only the
@@ -29,13 +29,13 @@ namespace TelveTia.Views
 			{
 				((ListView)sender).SelectedItem = null;
 			};
-			TeacherName.Text = classId.TeacherName;
-			TeacherPhoto.Source = Settings.Url + classId.TeacherPhoto;
-			Title = classId.LevelName;
-            ClassDate.Text = classId.DateRange;
-			ClassTime.Text = classId.Time;
-			ClassDuration.Text = classId.Duration + " minutes";
-			ClassDescription.Text = classId.Description;
+			TeacherName.Text = classItem.TeacherName;
+			TeacherPhoto.Source = Settings.Url + classItem.TeacherPhoto;
+			Title = classItem.LevelName;
+            ClassDate.Text = classItem.DateRange;
+			ClassTime.Text = classItem.Time;
+			ClassDuration.Text = classItem.Duration + " minutes";
+			ClassDescription.Text = classItem.Description;
 
             // Admins get the teacher view too: kiosk PIN and roster buttons.
             var isTeacher = Settings.UserDetail?.teacher == 1 || Settings.Admin == 1;
@@ -43,7 +43,7 @@ namespace TelveTia.Views
 		    if (isTeacher)
 		    {
 		        KioskLayout.IsVisible = true;
-                var locationId = classId.LocationId;
+                var locationId = classItem.LocationId;
                 if (Settings.KioskPins != null && Settings.KioskPins.Count > 0)
                 {
                     // If no PIN matches this location, the label still shows with an empty value.
@@ -60,7 +60,7 @@ namespace TelveTia.Views
 	        var all = new DetailItem
 	        {
 	            Date = "All Weeks",
-	            ClassId = classId.ClassId,
+	            ClassId = classItem.ClassId,
 	            ClassWeekId = -1,
                 HasMaterials = false,
                 Teacher = isTeacher
@@ -69,7 +69,7 @@ namespace TelveTia.Views
             var index = 1;
 			// Weeks are sorted by date so "Week n" follows the calendar. Numbering starts at 1
 			// because row 0 is "All Weeks".
-			foreach (var week in classId.Weeks.OrderBy(w => w.Date))
+			foreach (var week in classItem.Weeks.OrderBy(w => w.Date))
 			{
                 var item = new DetailItem
                 {
@@ -84,7 +84,7 @@ namespace TelveTia.Views
                 index++;
 			}
 		    ClassWeeks.ItemsSource = items;
-			classItem = classId;
+			this.classItem = classItem;
 		}
 
 	    void OnCheckChanged(object sender, EventArgs e)
@@ -127,7 +127,7 @@ namespace TelveTia.Views
 			}
             notAttending = notAttending.Replace("-1", "").Replace(",,", ",");
 
-			var success = await SignIn(
+			var reply = await SubmitSignUp(
                     attending,
                     notAttending, 
                     Settings.UserId);
@@ -135,13 +135,13 @@ namespace TelveTia.Views
             // The reply is matched on its text, so these prefixes and substrings must stay in step
             // with the server's wording. Order matters: a failed request (null) is checked first,
             // and the pass prompt before the generic success and error branches.
-            if (success == null)
+            if (reply == null)
             {
                 await DisplayAlert("Error", SignUpFailed, "Ok");
             }
-            else if (success.StartsWith("If approved, your existing"))
+            else if (reply.StartsWith("If approved, your existing"))
             {
-                var useExisting = await DisplayAlert("You have an unused Backstage Pass", success, "Yes, I approve!", "No, cancel please!");
+                var useExisting = await DisplayAlert("You have an unused Backstage Pass", reply, "Yes, I approve!", "No, cancel please!");
                 if (useExisting)
                 {
                     try
@@ -159,33 +159,33 @@ namespace TelveTia.Views
                 {
                     // On decline, the same ids are sent back as not attending, which reverses the
                     // sign-up just made.
-                    success = await SignIn(
+                    reply = await SubmitSignUp(
                         string.Empty,
                         attending, 
                         Settings.UserId);
-                    await DisplayAlert(success == null ? "Error" : "Success!", success ?? SignUpFailed, "Ok");
+                    await DisplayAlert(reply == null ? "Error" : "Success!", reply ?? SignUpFailed, "Ok");
                 }
             }
-            else if(success == "Subscription error")
+            else if(reply == "Subscription error")
             {
                 await DisplayAlert("No credits available", "Please go to our store to purchase a Backstage Pass or Class Credits in order to attend this class.", "Ok");
             }
-            else if (success.Contains("Exclusive error"))
+            else if (reply.Contains("Exclusive error"))
             {
                 await DisplayAlert("Error", "This class is exclusive to Backstage Pass holders. Visit our store if you'd like to join our ranks!", "Ok");
             }
-            else if (success.Contains("You are no longer attending"))
+            else if (reply.Contains("You are no longer attending"))
             {
-                await DisplayAlert("Success", success, "Ok");
+                await DisplayAlert("Success", reply, "Ok");
             }
-            else if (string.IsNullOrEmpty(success))
+            else if (string.IsNullOrEmpty(reply))
             {
                 // An empty reply is shown as already signed up.
                 await DisplayAlert("Success", "You are already signed up for this class!", "Ok");
             }
             else
             {
-                await DisplayAlert(success.Contains("You have successfully signed up for the") ? "Success" : "Error", success, "Ok");
+                await DisplayAlert(reply.Contains("You have successfully signed up for the") ? "Success" : "Error", reply, "Ok");
             }
         }
 
@@ -214,14 +214,14 @@ namespace TelveTia.Views
             }
         }
 
-		async Task<string> SignIn(string attending, string notAttending, int userId)
+		async Task<string> SubmitSignUp(string attending, string notAttending, int userId)
 		{
 			try
 			{
 				// productId and class are sent as fixed values. The id lists go in unencoded, as
 				// plain digits and commas.
-				var t = $"attendingIds={attending}&notAttendingIds={notAttending}&productId=1&userId={userId}&class=0";
-                return await Web.MakePostRequest(Settings.Url + "Class/SignUp", t);
+				var postData = $"attendingIds={attending}&notAttendingIds={notAttending}&productId=1&userId={userId}&class=0";
+                return await Web.MakePostRequest(Settings.Url + "Class/SignUp", postData);
 			}
 			catch (Exception)
 			{
@@ -231,8 +231,8 @@ namespace TelveTia.Views
 
         async Task<string> GetClassText(string attending)
         {
-            var t = "attendingIds=" + attending + "&class=0";
-            return await Web.MakePostRequest(Settings.Url + "Class/GetClassText", t);
+            var postData = "attendingIds=" + attending + "&class=0";
+            return await Web.MakePostRequest(Settings.Url + "Class/GetClassText", postData);
         }
     }
 }
