@@ -14,16 +14,16 @@ namespace TelveTia.Views
     {
         readonly ObservableCollection<MaterialItem> materialList = new ObservableCollection<MaterialItem>();
         readonly int levelId;
-        readonly int id;
+        readonly int classId;
 
-        public Material(ClassItem classId, DetailItem week)
+        public Material(ClassItem classItem, DetailItem week)
         {
             try
             {
                 InitializeComponent();
-                Title = classId.LevelName;
-                levelId = classId.LevelId;
-                id = classId.ClassId;
+                Title = classItem.LevelName;
+                levelId = classItem.LevelId;
+                classId = classItem.ClassId;
                 LoadMaterials(week.ClassWeekId);
             }
             catch (Exception ex)
@@ -76,7 +76,7 @@ namespace TelveTia.Views
         /// </summary>
         async void LoadMaterials(int id)
         {
-            var response = await Web.GetString($"{Settings.Url}Class/GetClassMaterials?classWeeksId={id}&classId={this.id}&levelId={levelId}");
+            var response = await Web.GetString($"{Settings.Url}Class/GetClassMaterials?classWeeksId={id}&classId={classId}&levelId={levelId}");
             var materials = JsonConvert.DeserializeObject<List<ClassMaterial>>(response);
             foreach (var item in materials)
             {

@@ -16,20 +16,20 @@ namespace TelveTia.Views
         private int signedIn;
         private int signedUp;
 
-        public Roster(ClassItem classId, DetailItem week)
+        public Roster(ClassItem classItem, DetailItem week)
         {
             try
             {
                 InitializeComponent();
 
                 classWeekId = week.ClassWeekId;
-                TeacherName.Text = classId.TeacherName;
-                TeacherPhoto.Source = Settings.Url + classId.TeacherPhoto;
-                Title = classId.LevelName;
+                TeacherName.Text = classItem.TeacherName;
+                TeacherPhoto.Source = Settings.Url + classItem.TeacherPhoto;
+                Title = classItem.LevelName;
 
-                ClassDate.Text = classId.DateRange;
-                ClassTime.Text = classId.Time;
-                ClassDuration.Text = classId.Duration + " minutes";
+                ClassDate.Text = classItem.DateRange;
+                ClassTime.Text = classItem.Time;
+                ClassDuration.Text = classItem.Duration + " minutes";
 
                 LoadStudents(week.ClassWeekId);
             }
@@ -62,25 +62,25 @@ namespace TelveTia.Views
         private async void LoadStudents(int id)
         {
             var json = await Web.GetString(Settings.Url + "Admin/GetStudentsByWeek?classWeeksId=" + id);
-            var objArr = JsonConvert.DeserializeObject<List<ClassStudent>>(json);
+            var students = JsonConvert.DeserializeObject<List<ClassStudent>>(json);
 
-            foreach (var obj in objArr)
+            foreach (var student in students)
             {
                 // Only statuses 1 and 2 count toward the roster. Any other status is skipped, so
                 // it is neither listed nor counted in signedUp.
-                if (obj.student_status_id != 1 && obj.student_status_id != 2) continue;
+                if (student.student_status_id != 1 && student.student_status_id != 2) continue;
                 signedUp++;
                 // Status 2 means signed in. The checkbox starts ticked and signedIn is raised for
                 // it.
-                if (obj.student_status_id == 2) signedIn++;
+                if (student.student_status_id == 2) signedIn++;
                 var item = new StudentItem
                 {
-                    Attending = obj.student_status_id == 2,
-                    Expires = string.IsNullOrEmpty(obj.expires) ? string.Empty : "Expires: " + string.Format("{0:MM/yyyy}", DateTime.Parse(obj.expires + "-01")),
-                    Name = obj.first_name + " " + obj.last_name,
-                    Picture = Settings.Url + obj.picture,
-                    Product = obj.product,
-                    UserId = obj.user_id
+                    Attending = student.student_status_id == 2,
+                    Expires = string.IsNullOrEmpty(student.expires) ? string.Empty : "Expires: " + string.Format("{0:MM/yyyy}", DateTime.Parse(student.expires + "-01")),
+                    Name = student.first_name + " " + student.last_name,
+                    Picture = Settings.Url + student.picture,
+                    Product = student.product,
+                    UserId = student.user_id
                 };
                 studentList.Add(item);
             }
@@ -119,7 +119,7 @@ namespace TelveTia.Views
             // the load filter uses. For example, userId=7 in week 3 sends
             // "userId=7&classWeeksId=3&statusId=2&unpaid=0".
             var body = "userId=" + id + "&classWeeksId=" + classWeekId + "&statusId=" + (there ? 2 : 1) + "&unpaid=0";
-            var response = await Web.MakePostRequest(Settings.Url + "Class/UpdateStudentStatus", body);
+            await Web.MakePostRequest(Settings.Url + "Class/UpdateStudentStatus", body);
         }
     }
 }
