@@ -73,28 +73,28 @@ namespace TelveTia.Views
 		{
 			try
 			{
-				List<ClassesByMonth> classesToday;
+				List<ClassesByMonth> classesThisMonth;
 
 				if (id == -1)
-					classesToday = JsonConvert.DeserializeObject<List<ClassesByMonth>>(await Web.GetString($"{Settings.Url}Class/GetClassHistory?month={DateTime.Now:yyyy-MM}&userId={Settings.UserId}"));
+					classesThisMonth = JsonConvert.DeserializeObject<List<ClassesByMonth>>(await Web.GetString($"{Settings.Url}Class/GetClassHistory?month={DateTime.Now:yyyy-MM}&userId={Settings.UserId}"));
 				else
-					classesToday = JsonConvert.DeserializeObject<List<ClassesByMonth>>(await Web.GetString($"{Settings.Url}Class/GetClassesByMonth?month={DateTime.Now:yyyy-MM}"));
+					classesThisMonth = JsonConvert.DeserializeObject<List<ClassesByMonth>>(await Web.GetString($"{Settings.Url}Class/GetClassesByMonth?month={DateTime.Now:yyyy-MM}"));
 
 				// Rebuilt here so that AddClassesToList, which reads and writes this field, starts
 				// empty.
 				ClassesList = new ObservableCollection<ClassItem>();
 
-				if (classesToday != null)
-					AddClassesToList(id, classesToday);
+				if (classesThisMonth != null)
+					AddClassesToList(id, classesThisMonth);
 
 				// History records are still filtered by location id in AddClassesToList, so only this
 				// venue's classes are merged.
 				if (id > -1)
 				{
-					classesToday = JsonConvert.DeserializeObject<List<ClassesByMonth>>(await Web.GetString($"{Settings.Url}Class/GetClassHistory?month={DateTime.Now:yyyy-MM}&userId={Settings.UserId}"));
+					classesThisMonth = JsonConvert.DeserializeObject<List<ClassesByMonth>>(await Web.GetString($"{Settings.Url}Class/GetClassHistory?month={DateTime.Now:yyyy-MM}&userId={Settings.UserId}"));
 
-					if (classesToday != null)
-						AddClassesToList(id, classesToday);
+					if (classesThisMonth != null)
+						AddClassesToList(id, classesThisMonth);
 				}
 
 				List<ClassesByMonth> classesNextMonth;

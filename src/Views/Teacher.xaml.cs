@@ -93,9 +93,8 @@ namespace TelveTia.Views
                     if (!((c.student_status_id == 3 || c.student_status_id == 4) && isHistory))
                     {
                         var isAlreadyInList = false;
-                        foreach (var selec in ClassesList)
+                        foreach (var classItem in ClassesList)
                         {
-                            var classItem = selec;
                             // One entry per class_id. Later rows for the same class widen its date
                             // range and add weeks instead of adding another entry.
                             if (classItem.ClassId == c.class_id)
@@ -105,18 +104,18 @@ namespace TelveTia.Views
                                 // EndDate leaves both unchanged.
                                 if (c.date < classItem.Date)
                                 {
-                                    selec.Date = c.date;
+                                    classItem.Date = c.date;
                                 }
                                 else if (c.date > classItem.EndDate)
                                 {
-                                    selec.EndDate = c.date;
+                                    classItem.EndDate = c.date;
                                 }
 
                                 // The first non-null student status wins. Later rows never
                                 // overwrite it, at class level or week level.
-                                if (!selec.StudentStatus.HasValue && c.student_status_id.HasValue)
+                                if (!classItem.StudentStatus.HasValue && c.student_status_id.HasValue)
                                 {
-                                    selec.StudentStatus = c.student_status_id;
+                                    classItem.StudentStatus = c.student_status_id;
                                 }
 
                                 var isInWeeks = false;
