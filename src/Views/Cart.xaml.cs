@@ -25,12 +25,12 @@ namespace TelveTia.Views
 
 	    private async void LoadData()
 	    {
-		    var t = await Web.GetCartProducts();
+		    var json = await Web.GetCartProducts();
 		    // The response wraps the line array in a "data" object; these replaces strip the
 		    // wrapper so it deserializes as a bare list. A payload shaped any other way will not
 		    // parse as a list.
-		    t = t.Replace("{\"data\":", "").Replace("}]}", "}]").Replace("[]}", "[]");
-		    var products = JsonConvert.DeserializeObject<List<CartLine>>(t);
+		    json = json.Replace("{\"data\":", "").Replace("}]}", "}]").Replace("[]}", "[]");
+		    var products = JsonConvert.DeserializeObject<List<CartLine>>(json);
 		    itemList = new ObservableCollection<CartItem>();
 		    total = 0;
 		    foreach (var product in products)

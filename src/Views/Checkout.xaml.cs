@@ -20,8 +20,8 @@ namespace TelveTia.Views
 
             // Treats totals within 1e-9 of zero as free and hides every grid child except the pay
             // button, so no card fields are shown or read.
-            var close = Math.Abs(total) < 0.000000001;
-            if (close) 
+            var isFree = Math.Abs(total) < 0.000000001;
+            if (isFree) 
             { 
                 foreach (var child in Grid.Children)
                 {
@@ -79,7 +79,7 @@ namespace TelveTia.Views
 
         private string CreateStripeToken() {
 
-            Stripe.StripeConfiguration.SetApiKey(Settings.StripePublicKey);
+            StripeConfiguration.SetApiKey(Settings.StripePublicKey);
             // Expiration is masked as "MM/YY", so characters 3-4 are the year and 0-1 the month;
             // e.g. "07/26" gives year 26, month 7. A partly filled field makes Substring or
             // Int32.Parse throw.

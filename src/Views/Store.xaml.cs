@@ -11,7 +11,7 @@ namespace TelveTia.Views
 {
 	public partial class Store : ContentPage
 	{
-        private ObservableCollection<ProductCategoryItem> productList;
+        private ObservableCollection<ProductCategoryItem> categoryList;
 
         public Store()
 		{
@@ -41,7 +41,7 @@ namespace TelveTia.Views
                 // are listed.
                 var validCats = everything.Where(p => p.obsolete == 0 && p.is_sellable == 1 && p.ProductCount>0);
 
-                productList = new ObservableCollection<ProductCategoryItem>();
+                categoryList = new ObservableCollection<ProductCategoryItem>();
                 foreach (var thisCategory in validCats)
                 {
                     ProductCategoryItem p = new ProductCategoryItem()
@@ -49,10 +49,10 @@ namespace TelveTia.Views
                         Id = thisCategory.id,
                         Description = thisCategory.name
                     };
-                    productList.Add(p);
+                    categoryList.Add(p);
                 }
 
-                ProductCategories.ItemsSource = productList;
+                ProductCategories.ItemsSource = categoryList;
             }
             catch (Exception e)
             {
